@@ -1,0 +1,7 @@
+/// <summary>
+/// An effect that follows the graphics quality settings.
+/// </summary>
+public interface IGraphicsAffected
+{
+    void ChangeGraphics(GraphicsSO graphics);
+}

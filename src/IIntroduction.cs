@@ -1,0 +1,7 @@
+/// <summary>
+/// A part of a monster that starts when its introduction begins.
+/// </summary>
+public interface IIntroduction
+{
+    void StartIntroduction();
+}

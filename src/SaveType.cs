@@ -1,0 +1,7 @@
+/// <summary>
+/// The save slots, one file each.
+/// </summary>
+public enum SaveType
+{
+    Unlocked
+}
