@@ -52,11 +52,19 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Forgets every object and restarts the clock, as a fresh run of the game.</summary>
+        /// <summary>Ends the run, as quitting does (OnDisable and OnDestroy on every object), and restarts the clock.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in objects)
+            foreach (GameObject go in objects.ToArray())
             {
+                try
+                {
+                    DestroyNow(go);
+                }
+                catch (System.Exception)
+                {
+                    // A half-built scene may throw while it shuts down; the next run starts clean regardless.
+                }
                 go.destroyed = true;
             }
             foreach (Component c in components)

@@ -81,14 +81,10 @@ namespace UnityEngine
         public Vector3 up
         {
             get => rotation * Vector3.up;
-            set => rotation = Quaternion.FromToRotation(Vector3.up, value) * rotation;
+            set => rotation = Quaternion.FromToRotation(up, value) * rotation;
         }
 
-        public Vector3 right
-        {
-            get => rotation * Vector3.right;
-            set => rotation = Quaternion.FromToRotation(Vector3.right, value) * rotation;
-        }
+        public Vector3 right => rotation * Vector3.right;
 
         public void SetParent(Transform p) => SetParent(p, true);
 
