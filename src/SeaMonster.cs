@@ -179,6 +179,7 @@ public class SeaMonster : MonoBehaviour, IDamageable, IIntroduction
         }
 
         SetWeather();
+        StartCoroutine(IdleNoises());
     }
 
     private void OnEnable()
@@ -472,7 +473,8 @@ public class SeaMonster : MonoBehaviour, IDamageable, IIntroduction
             yield return null;
         }
 
-        // Throws if Initialise was never called, and then the object is not destroyed.
+        // Set by Initialise, which MonsterFight calls on Start; a monster without it throws here
+        // and is not destroyed.
         onDeath.Invoke();
         Destroy(gameObject);
     }
