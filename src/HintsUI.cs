@@ -13,12 +13,12 @@ public class HintsUI : MonoBehaviour
     private void Start()
     {
         text = GetComponent<UI.Text>();
-        hintIndex.ChangedByAmount += OnChangeHintArrayIndex;
+        hintArrayIndex.ChangedByAmount += OnChangeHintArrayIndex;
     }
 
     private void OnDestroy()
     {
-        hintIndex.ChangedByAmount -= OnChangeHintArrayIndex;
+        hintArrayIndex.ChangedByAmount -= OnChangeHintArrayIndex;
     }
 
     public void NewHint()

@@ -77,7 +77,7 @@ public class LoadingScreen : MonoBehaviour
                 break;
             }
 
-            t += Time.deltaTime;
+            t += Time.unscaledDeltaTime;
             fill.color = Color.Lerp(init, fillCol, t);
             yield return null;
         }
