@@ -31,7 +31,7 @@ public class AudioNoise : MonoBehaviour
 	{
 		if (addVolume)
 		{
-			source.volume += (2f * Mathf.PerlinNoise(seed, Time.time * varianceFrequency) - 0.5f) * volumeVariance;
+			source.volume += 2f * (Mathf.PerlinNoise(seed, Time.time * varianceFrequency) - 0.5f) * volumeVariance;
 		}
 		else
 		{
@@ -43,7 +43,7 @@ public class AudioNoise : MonoBehaviour
 		if (addPitch)
 		{
 			// The offset coordinates make pitch follow a different noise curve from volume.
-			source.pitch += (2f * Mathf.PerlinNoise(seed + 12.159f, 5 + Time.time * varianceFrequency) - 0.5f) * pitchVariance;
+			source.pitch += 2f * (Mathf.PerlinNoise(seed + 12.159f, 5 + Time.time * varianceFrequency) - 0.5f) * pitchVariance;
 		}
 		else
 		{
