@@ -12,9 +12,9 @@ public class RaycastProjectile : MonoBehaviour, IPoolable, IProjectile
 
     private void FixedUpdate()
     {
-        // Casts ahead along forward by one step's distance before moving, so fast shots can't skip
-        // past thin colliders.
-        if(Physics.Raycast(transform.position, transform.forward, out RaycastHit hit, speed * Time.fixedDeltaTime, hitMask))
+        // Casts ahead along up, the way it moves, by one step's distance before moving, so fast
+        // shots can't skip past thin colliders.
+        if(Physics.Raycast(transform.position, transform.up, out RaycastHit hit, speed * Time.fixedDeltaTime, hitMask))
         {
             if(hit.transform.TryGetComponent(out IDamageable damageable))
             {
@@ -33,7 +33,6 @@ public class RaycastProjectile : MonoBehaviour, IPoolable, IProjectile
             }
         }
 
-        // Moves along up while the cast uses forward.
         transform.position += transform.up * speed * Time.fixedDeltaTime;
     }
 

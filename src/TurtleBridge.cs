@@ -67,7 +67,7 @@ public class TurtleBridge : MonoBehaviour, IDamageable
             canCollide = true;
             // Pieces learn the attacker before they are shown so their first collisions are
             // credited.
-            foreach (CollisionDamage c in cellParent.GetComponentsInChildren<CollisionDamage>()) c.Initialise(attacker, this);
+            foreach (CollisionDamage c in cellParent.GetComponentsInChildren<CollisionDamage>(true)) c.Initialise(attacker, this);
             weakPoint.enabled = false;
             cellParent.SetActive(true);
             disableOnDestroy.SetActive(false);

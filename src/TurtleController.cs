@@ -269,7 +269,6 @@ public class TurtleController : MonoBehaviour, IIntroduction
     private IEnumerator Death()
     {
         deathParticles.Play();
-        currentState.Exit(this);
         ShowCredits.credits = true;
         foreach (TurtleCannon tc in cannons)
             tc.Enabled = false;
