@@ -37,6 +37,16 @@ public class BiomeManager : MonoBehaviour, IOnOriginShift
 	private Vector3 worldOrigin;
 	private Vector2Int playerCoord;
 
+	private void OnEnable()
+	{
+		OriginShifting.AddShift(this);
+	}
+
+	private void OnDisable()
+	{
+		OriginShifting.RemoveShift(this);
+	}
+
 	public void StartSpawn()
 	{
 		foreach (var biome in biomes)

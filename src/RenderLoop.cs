@@ -10,6 +10,16 @@ public class RenderLoop : MonoBehaviour, IOnOriginShift
     private Vector2 lastPos;
     private Vector2 deltaPos;
 
+    private void OnEnable()
+    {
+        OriginShifting.AddShift(this);
+    }
+
+    private void OnDisable()
+    {
+        OriginShifting.RemoveShift(this);
+    }
+
     private void OnPreRender()
     {
         transform.position = follow.position + offset;

@@ -15,7 +15,6 @@ public class ScreenDrops : MonoBehaviour, IWeatherEvent
     /// </summary>
     private Vector4[] dropData = new Vector4[10];
 
-    private float sqrSplashSpeed;
     private bool raining;
     private int lastIndex;
 
@@ -27,7 +26,6 @@ public class ScreenDrops : MonoBehaviour, IWeatherEvent
             dropData[i] = new Vector2(-10000, 0);
         }
 
-        sqrSplashSpeed = splashSpeed * splashSpeed;
         StartCoroutine(SplashLoop());
     }
 
@@ -40,7 +38,7 @@ public class ScreenDrops : MonoBehaviour, IWeatherEvent
             yield return new WaitForSeconds(splashDelay);
             // Checked once per splashDelay. Rain adds drops only while facing upward enough, with
             // a dot of 0.4 against up.
-            if ((buoyancy.IsInWater && Vector3.Dot(transform.forward, boat.velocity) > sqrSplashSpeed) ||
+            if ((buoyancy.IsInWater && Vector3.Dot(transform.forward, boat.velocity) > splashSpeed) ||
                 (raining    && Vector3.Dot(transform.forward, Vector3.up) > 0.4f))
             {
                 Splash();

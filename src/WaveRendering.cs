@@ -15,6 +15,16 @@ public class WaveRendering : MonoBehaviour, IOnOriginShift
         Initialise();
     }
 
+    private void OnEnable()
+    {
+        OriginShifting.AddShift(this);
+    }
+
+    private void OnDisable()
+    {
+        OriginShifting.RemoveShift(this);
+    }
+
     private void Initialise()
     {
         // Both materials read the same output texture.
