@@ -74,7 +74,7 @@ public class BirdPerch : MonoBehaviour
 		yield return new WaitForSeconds(demolishDamageDelay);
 
 		if(monster != null)
-			monster.TakeDamage(new DamageData(DamageType.Fire, 20, Vector3.zero, monster.transform.position, null, attacker));
+			monster.TakeDamage(new DamageData(DamageType.Fire, 20, Vector3.zero, monster.transform.position, monster.GetComponentInChildren<Collider>(), attacker));
 	}
 
 	private void OnValidate()
