@@ -127,7 +127,7 @@ public class OctopusController : MonoBehaviour, IIntroduction
                 (Mathf.PerlinNoise(i * 4.23f + 5.3f, Time.time * headFrequency) - 0.5f) * headAmplitude);
         }
 
-        if(target != null || transitioning)
+        if(target != null)
         {
             Vector3 toTarget = target.position - transform.position;
             // Only horizontal distance is compared against the squared range, so height

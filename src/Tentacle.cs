@@ -882,16 +882,15 @@ public class Tentacle : MonoBehaviour
 
             // Sampled before t advances, so the first tick starts exactly at initialDir plus 120
             // up.
-            Vector3 desiredPos = rootBone.position + Vector3.Lerp(initialDir + Vector3.up * 120, volcano.position - rootBone.position + Vector3.up * 40, t);
+            Vector3 desiredPos = Vector3.Lerp(initialDir + Vector3.up * 120, volcano.position - rootBone.position + Vector3.up * 40, t);
 
             t += Time.deltaTime * speed;
 
             for (int i = 0; i < ik.Length; i++)
             {
                 float linearPosition = LinearPosition(i, ik.Length);
-                // No rootBone.position is added here, unlike the other states, so guides scale
-                // from the world origin.
-                ik[i].position = linearPosition * (desiredPos);
+                // Offset from the root like the other states, so guides scale along the limb.
+                ik[i].position = rootBone.position + linearPosition * desiredPos;
                 AvoidPlayer(ik[i], target, Mathf.Clamp01(1 - t));
             }
 
