@@ -42,6 +42,13 @@ public class DialogueManager : MonoBehaviour
         instance = this;
     }
 
+    private void Update()
+    {
+        // Any keyboard key, or the gamepad A button, skips the typing or moves to the next line.
+        keyDown |= (Keyboard.current != null && Keyboard.current.anyKey.wasPressedThisFrame) ||
+            (Gamepad.current != null && Gamepad.current.aButton.wasPressedThisFrame);
+    }
+
     public void StartDialogue(DialogueData dialogue, DialogueInteraction interaction, string npcName)
     {
         nameText.text = npcName;
