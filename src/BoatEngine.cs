@@ -94,7 +94,7 @@ public class BoatEngine : MonoBehaviour, IEMP, ITutorialTrigger
                 disabledTimer += Time.deltaTime;
                 // The idle sound fades linearly over four seconds once the engine is off, e.g. 2
                 // seconds in gives half volume.
-                idleEngineSource.volume = volume * (Mathf.Clamp01(4 - disabledTimer) / 4);
+                idleEngineSource.volume = volume * Mathf.Clamp01((4 - disabledTimer) / 4);
                 if (idleEngineSource.volume <= 0)
                 {
                     idleEngineSource.enabled = false;
