@@ -89,11 +89,13 @@ public class PlayerUseInteraction : MonoBehaviour
             
             if (focus)
             {
-                // A new focus first releases the old one so two interactables are never focussed
-                // together.
+                // A new focus releases the old one so two interactables are never focussed
+                // together. Only Use tells whether it takes focus, so the release comes after it and
+                // the equipment the old UnFocus re-enables is blocked again for the new focus.
                 if (focussed != null)
                 { 
                     UnFocus();
+                    controller.CanUseEquipment(false);
                 }
                     
                 focussed = hoverInteract;
