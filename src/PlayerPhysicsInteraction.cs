@@ -100,6 +100,7 @@ public class PlayerPhysicsInteraction : Tool
                             // Hold distance is fixed at the grab distance, so the pull target
                             // stays that far ahead of the camera.
                             currentHoldDistance = hit.distance;
+                            grabPoint.position = pullPoint.position = hit.point;
 
                             interactUIParent.SetActive(true);
                         }
