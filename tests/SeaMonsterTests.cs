@@ -41,11 +41,6 @@ public class SeaMonsterTests : GameTest
 
     public SeaMonsterTests()
     {
-        // Monsters and managers of earlier tests are still subscribed to these static events.
-        foreach (string e in new[] { "OnPause", "OnResume" })
-        {
-            typeof(PauseManager).GetField(e, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        }
         RenderSettings.fogDensity = 0.02f;
         root = new GameObject("scene");
         root.SetActive(false);

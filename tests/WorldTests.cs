@@ -139,8 +139,6 @@ public class WorldTests : GameTest
     public void Drifting_past_the_distance_moves_the_world_back_and_tells_every_IOnOriginShift()
     {
         var (scene, player) = Scene();
-        // Static: forget earlier tests' objects.
-        ((HashSet<IOnOriginShift>)typeof(OriginShifting).GetField("shifts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         player.position = new Vector3(999f, 0f, 0f);
         Child("Origin", scene).AddComponent<OriginShifting>().Set("player", player).Set("world", new[] { player.parent });
         BiomeManager manager = Biomes(scene, player, 2, 1f, 0);
