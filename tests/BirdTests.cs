@@ -389,4 +389,38 @@ public class BirdTests : GameTest
         EngineLoop.Step();
         Assert.Equal(500f, r.Laser.transform.localScale.z);
     }
+
+    [Theory]
+    [InlineData(25f, false)]
+    [InlineData(90f, true)]
+    public void Flying_final_stage_attacks_come_below_three_quarters_health_alternating(float damage, bool ranged)
+    {
+        Rig r = Build();
+        Hit(r, DamageType.Fire, 0f);
+        Hit(r, DamageType.Fire, 0f);
+        Assert.True(Until(() => State(r) == "IdleCircle"));
+        Hit(r, DamageType.Harpoon, damage);
+        // Facing its flight, as the game's 4 s take-off leaves it (gliding backwards goes to NaN).
+        r.Bird.transform.forward = r.Bird.GetComponent<Rigidbody>().velocity;
+        r.Bird.Get("prepare").Set("time", 0.01f);
+        List<string> next = new List<string>();
+        for (int i = 0; i < 12; i++)
+        {
+            r.Bird.ChangeState(BirdController.State.Prepare);
+            EngineLoop.Step();
+            next.Add(State(r));
+        }
+        string[] flying = next.Where(s => s.StartsWith("Flying")).ToArray();
+        Assert.Empty(next.Except(flying).Except(new[] { "DiveState", "SkimWater" }));
+        Assert.Equal(ranged, flying.Length > 0);
+        Assert.DoesNotContain(flying.Zip(flying.Skip(1)), p => p.First == p.Second);
+        if (!ranged)
+            return;
+        // The last pick is a volley: 12 shots at the boat.
+        Projectile[] pool = r.Bird.GetComponentsInChildren<Projectile>(true);
+        r.Song.Beat(16);
+        Assert.True(Until(() => State(r) != "FlyingFireballState", 8f));
+        Vector3 aim = r.Boat.position - r.Bird.transform.position;
+        Assert.Equal(12, pool.Count(p => p.transform.parent == null && Vector3.Angle(p.GetComponent<Rigidbody>().velocity, aim) < 15f));
+    }
 }
