@@ -50,12 +50,8 @@ public partial class @PlayerInput : IInputActionCollection2, IDisposable
         {
             ""name"": ""Global"",
             ""id"": ""974172e6-516b-44a5-8147-f6b27d036724"",
-            ""actions"": [
-                { ""name"": ""Journal"", ""type"": ""Button"", ""id"": ""024ce262-8783-4bf3-82d1-09b81bd55047"", ""expectedControlType"": ""Button"" }
-            ],
-            ""bindings"": [
-                { ""name"": """", ""id"": ""d1f8652a-03cb-4790-8954-87fdb33af969"", ""path"": ""<Keyboard>/j"", ""action"": ""Journal"", ""isComposite"": false, ""isPartOfComposite"": false }
-            ]
+            ""actions"": [],
+            ""bindings"": []
         }
     ],
     ""controlSchemes"": []
@@ -73,7 +69,6 @@ public partial class @PlayerInput : IInputActionCollection2, IDisposable
         m_Boat_Headlight = m_Boat.FindAction("Headlight", throwIfNotFound: true);
         // Global
         m_Global = asset.FindActionMap("Global", throwIfNotFound: true);
-        m_Global_Journal = m_Global.FindAction("Journal", throwIfNotFound: true);
     }
 
     public void Dispose()
@@ -151,7 +146,6 @@ public partial class @PlayerInput : IInputActionCollection2, IDisposable
 
     // Global
     private readonly InputActionMap m_Global;
-    private readonly InputAction m_Global_Journal;
 
     public struct GlobalActions
     {
@@ -162,7 +156,6 @@ public partial class @PlayerInput : IInputActionCollection2, IDisposable
             m_Wrapper = wrapper;
         }
 
-        public InputAction @Journal => m_Wrapper.m_Global_Journal;
         public InputActionMap Get() => m_Wrapper.m_Global;
         public void Enable() => Get().Enable();
         public void Disable() => Get().Disable();
