@@ -217,7 +217,7 @@ namespace UnityEngine
             if (angularImpulse != Vector3.zero)
             {
                 // World torque to body axes, divided by the diagonal inertia, and back.
-                Vector3 inertia = InertiaTensor();
+                Vector3 inertia = InertiaTensor(com);
                 Vector3 local = Quaternion.Inverse(rot) * angularImpulse;
                 spin += rot * new Vector3(local.x / inertia.x, local.y / inertia.y, local.z / inertia.z);
             }
@@ -251,10 +251,9 @@ namespace UnityEngine
 
         // Diagonal inertia about the centre of mass, along the body's axes: each collider is a solid box
         // (or ball) sharing the mass by volume, moved to the centre of mass by the parallel axis rule.
-        private Vector3 InertiaTensor()
+        private Vector3 InertiaTensor(Vector3 com)
         {
             Vector3 inertia = Vector3.zero;
-            Vector3 com = centerOfMass;
             List<(Vector3 center, Vector3 size, bool ball, float volume)> parts = Parts(out float total);
             foreach (var part in parts)
             {
