@@ -24,7 +24,9 @@ public class DialogueInteraction : MonoBehaviour, IUseInteractable
     public void UnFocus(PlayerUseInteraction interaction)
     {
         interaction.Controller.CanUseEquipment(true);
-        DialogueManager.Instance.EndDialogue();
+        // A talk with another NPC that took over the focus is not this one's to end.
+        if (DialogueManager.Instance.Interaction == this)
+            DialogueManager.Instance.EndDialogue();
     }
 
     public void EndDialogue()

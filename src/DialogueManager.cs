@@ -36,6 +36,7 @@ public class DialogueManager : MonoBehaviour
     private bool keyDown;
 
     public static DialogueManager Instance => instance;
+    public DialogueInteraction Interaction => interaction;
 
     private void Awake()
     {
@@ -78,6 +79,8 @@ public class DialogueManager : MonoBehaviour
         Cursor.lockState = CursorLockMode.None;
         Cursor.visible = true;
 
+        // A new talk replaces the typing of the one before.
+        StopAllCoroutines();
         StartCoroutine(SayDialogue(dialogue));
     }
 
@@ -168,6 +171,7 @@ public class DialogueManager : MonoBehaviour
             interaction = null;
         }
 
+        StopAllCoroutines();
         transform.GetChild(0).gameObject.SetActive(false);
 
         Cursor.lockState = CursorLockMode.Locked;

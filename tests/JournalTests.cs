@@ -157,6 +157,37 @@ public class JournalTests : GameTest
         InputSystem.RemoveDevice(keys);
     }
 
+    [Fact]
+    public void AnEndedOrReplacedTalkStopsAndLeavesTheNextNPCsTalkAlone()
+    {
+        PlayScene scene = Talk(out Keyboard keys);
+        Text line = (Text)scene.dialogueManager.Get("dialogueText");
+        GameObject box = scene.dialogueManager.transform.GetChild(0).gameObject;
+        DialogueInteraction other = Object.Instantiate(scene.npc.gameObject, scene.npc.transform.parent).GetComponent<DialogueInteraction>();
+        other.transform.position += new Vector3(-1.5f, 0f, -1f);
+        other.Set("dialogue", scene.dialogue.Options[0].OptionData);
+
+        // The old fisher's talk ends mid-line; the other NPC's talk shows only its own line and reply.
+        scene.Run(0.2f);
+        Use(scene);
+        scene.Aim(other.transform.position);
+        Use(scene);
+        Wait(scene, line, "Strike its eyes with a harpoon.");
+        Key(scene, keys.anyKey);
+        Key(scene, keys.anyKey);
+        Assert.Equal(("Strike its eyes with a harpoon.", false), (line.text, scene.monsterEntry.Discovered));
+        Assert.Equal(new[] { "Thanks" }, System.Array.ConvertAll(Replies(scene), Label));
+
+        // Going straight back to the old fisher: his talk runs, the camera look stays off until it ends.
+        scene.Aim(scene.npc.transform.position);
+        Use(scene);
+        Wait(scene, line, "Ahoy there.");
+        Assert.True(box.activeSelf && !scene.playerCamera.enabled);
+        Use(scene);
+        Assert.True(!box.activeSelf && scene.playerCamera.enabled);
+        InputSystem.RemoveDevice(keys);
+    }
+
     private static string[] Rows(PlayScene scene, string list)
     {
         Transform parent = (Transform)scene.journal.Get(list);
