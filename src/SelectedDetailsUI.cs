@@ -45,8 +45,8 @@ public class SelectedDetailsUI : MonoBehaviour
         quantity = newQuantity;
         quantityText.text = "x" + newQuantity;
         totalText.text = string.Format("{0}kg\n£{1:0.00}", newQuantity * selectedFish.Mass, newQuantity * selectedFish.Value);
-        // The current count is clamped down when the stock shrinks. int.Parse throws if the field
-        // is empty.
+        // The current count is clamped down when the stock shrinks. OnDropValueChange keeps the
+        // field to digits, so int.Parse reads it.
         dropInput.text = Mathf.Clamp(int.Parse(dropInput.text), 0, quantity).ToString();
     }
 
@@ -63,10 +63,9 @@ public class SelectedDetailsUI : MonoBehaviour
         if (!int.TryParse(s, out int total))
             total = 0;
 
-        // A value above the stock is replaced by the stock. Input that fails to parse still keeps
-        // the filtered text.
-        if (total > quantity)
-            s = quantity.ToString();
+        // A value above the stock is replaced by the stock, and input that fails to parse reads
+        // as 0.
+        s = Mathf.Min(total, quantity).ToString();
 
         dropInput.text = s;
     }

@@ -107,8 +107,9 @@ public class StorageUI : MonoBehaviour, IPointerClickHandler
             return;
         }
 
-        // A fish not yet shown gets a new slot. The mass label is not updated on this path.
+        // A fish not yet shown gets a new slot.
         CreateSlot(fish, quantity);
+        UpdateMass();
     }
 
     private void CreateSlot(FishData fish, int quantity) 

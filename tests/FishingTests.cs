@@ -116,6 +116,22 @@ public class FishingTests : GameTest
     }
 
     [Fact]
+    public void ANewKindUpdatesTheHoldAndAnEmptiedCountReadsAsNone()
+    {
+        PlayScene scene = Hold(true);
+        scene.storage.StoreFish(scene.fish[1]);
+        Assert.Equal("9kg/1000kg", Label(scene.storageUI, "Hold").text);
+
+        PlayScene.Click(scene.storageUI, Row(scene, "Bass"));
+        scene.dropInput.text = "";
+        Tap(scene, "Sell");
+        Assert.Equal((0f, "0"), (scene.money.Value, scene.dropInput.text));
+        scene.dropInput.text = "fish";
+        Tap(scene, "+");
+        Assert.Equal("1", scene.dropInput.text);
+    }
+
+    [Fact]
     public void SellingPaysValueTimesCountAndUpdatesRowsAndMass()
     {
         PlayScene scene = Hold(true);
