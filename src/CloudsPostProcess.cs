@@ -75,6 +75,7 @@ public class CloudsPostProcess : MonoBehaviour, IGraphicsAffected
         clouds.SetFloat("_StepDistance", Mathf.Lerp(maxStepDistance, stepDistance, graphics.CloudSteps));
         clouds.SetFloat("_SunStepDistance", Mathf.Lerp(maxSunStepDistance, sunStepDistance, graphics.CloudSteps));
         
-        down = Mathf.RoundToInt(Mathf.Pow(2, graphics.CloudDownsamples));
+        downsamples = graphics.CloudDownsamples;
+        down = Mathf.RoundToInt(Mathf.Pow(2, downsamples));
     }
 }

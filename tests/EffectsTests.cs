@@ -217,6 +217,33 @@ public class EffectsTests : GameTest
         Assert.Same(context.destination, blit.destination);
     }
 
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TheCloudDownsamplesSettingSizesTheBufferAndItsUpsampling(bool settingsFirst)
+    {
+        GraphicsSO graphics = ScriptableObject.CreateInstance<GraphicsSO>().Set("cloudDownsamples", 2);
+        GameObject c = Child(Root());
+        c.AddComponent<Camera>().targetTexture = new RenderTexture(1920, 1080, 24);
+        Material clouds = Mat(), blur = Mat();
+        for (int i = 0; i < 2; i++)
+        {
+            if (settingsFirst == (i == 0))
+                c.AddComponent<GraphicsSettings>().Set("graphics", graphics);
+            else
+                c.AddComponent<CloudsPostProcess>().Set("clouds", clouds).Set("blur", blur);
+        }
+        c.transform.parent.gameObject.SetActive(true);
+        foreach ((int steps, int width) in new[] { (2, 480), (1, 960) })
+        {
+            graphics.CloudDownsamples = steps;
+            EngineLoop.Step();
+            RenderTexture buffer = Blit(clouds, 0).destination, result = (RenderTexture)clouds.GetTexture("_Clouds");
+            Assert.Equal((width, width * 9 / 16, steps), (buffer.width, buffer.height, Graphics.frameBlits.Count(b => b.material == blur && b.pass == 0)));
+            Assert.Equal((1920, 1080), (result.width, result.height));
+        }
+    }
+
     [Fact]
     public void CameraShakeClampsFallsOffWithDistanceSquaredAndDamps()
     {
