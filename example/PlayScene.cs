@@ -221,6 +221,7 @@ public class PlayScene
 
         environmentManager = Add<EnvironmentManager>("Environment", m);
         colourGrading = Add<DynamicColourGrading>("Colour Grading", m).Set("defaultProfile", ScriptableObject.CreateInstance<PostProcessProfile>());
+        colourGrading.Set("volume", colourGrading.gameObject.AddComponent<PostProcessVolume>()).Set("previousVolume", colourGrading.gameObject.AddComponent<PostProcessVolume>());
         pauseManager = Add<PauseManager>("Pause", m);
         radar = Add<Radar>("Radar", m).Set("pulseMaterial", Mat()).Set("upgrades", upgrades);
     }

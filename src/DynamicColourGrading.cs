@@ -4,6 +4,7 @@ using UnityEngine.Rendering.PostProcessing;
 /// <summary>
 /// The colour-grading profile on screen. SetColours swaps it at once; FadeColours then blends from
 /// the profile it replaced to the new one over fadeTime; ResetColours fades back to the scene's own.
+/// volume shows the profile at its weight, previousVolume the replaced one at the rest.
 /// </summary>
 public class DynamicColourGrading : MonoBehaviour
 {
@@ -11,6 +12,7 @@ public class DynamicColourGrading : MonoBehaviour
 
     [SerializeField] private PostProcessProfile defaultProfile;
     [SerializeField] private float fadeTime = 3f;
+    [SerializeField] private PostProcessVolume volume, previousVolume;
 
     private PostProcessProfile profile;
     private PostProcessProfile previous;
@@ -25,6 +27,7 @@ public class DynamicColourGrading : MonoBehaviour
     {
         instance = this;
         profile = defaultProfile;
+        ShowColours();
     }
 
     private void Update()
@@ -32,6 +35,7 @@ public class DynamicColourGrading : MonoBehaviour
         if (weight < 1f)
         {
             weight = Mathf.Min(1f, weight + Time.deltaTime / fadeTime);
+            ShowColours();
         }
     }
 
@@ -40,16 +44,26 @@ public class DynamicColourGrading : MonoBehaviour
         previous = this.profile;
         this.profile = profile;
         weight = 1f;
+        ShowColours();
     }
 
     public void FadeColours()
     {
         weight = 0f;
+        ShowColours();
     }
 
     public void ResetColours()
     {
         SetColours(defaultProfile);
         FadeColours();
+    }
+
+    private void ShowColours()
+    {
+        volume.sharedProfile = profile;
+        volume.weight = weight;
+        previousVolume.sharedProfile = previous;
+        previousVolume.weight = 1f - weight;
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
 using Xunit;
 
 // J44–J48: the octopus, its tentacles, islands, volcanoes and rocks.
@@ -62,7 +63,8 @@ public class OctopusTests : GameTest
         s.gameObject.SetActive(false);
         pf.gameObject.SetActive(false);
         o.gameObject.SetActive(false);
-        new GameObject("Managers", typeof(CameraShake), typeof(DynamicColourGrading), typeof(EnvironmentManager), typeof(Ocean));
+        new GameObject("Managers", typeof(CameraShake), typeof(EnvironmentManager), typeof(Ocean));
+        Add<DynamicColourGrading>(s).Set("volume", Add<PostProcessVolume>(s)).Set("previousVolume", Add<PostProcessVolume>(s));
         Add<AudioPool>(s).Set("oneShotPrefab", Add<OneShotAudio>(pf));
         Add<TimeManager>(s).Set("sun", Add<Light>(s));
         Add<MusicManager>(s).Set("currentSong", song);

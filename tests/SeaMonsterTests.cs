@@ -53,7 +53,8 @@ public class SeaMonsterTests : GameTest
         weather = managers.AddComponent<WeatherManager>().Set("clouds", new Material(Shader.Find("Clouds")))
             .Set("atmosphere", new Material(Shader.Find("Sky"))).Set("lightning", Prefab("lightning").AddComponent<LightningSpawner>());
         managers.AddComponent<EnvironmentManager>();
-        colours = managers.AddComponent<DynamicColourGrading>().Set("defaultProfile", sceneColours);
+        colours = managers.AddComponent<DynamicColourGrading>().Set("defaultProfile", sceneColours)
+            .Set("volume", managers.AddComponent<PostProcessVolume>()).Set("previousVolume", managers.AddComponent<PostProcessVolume>());
         pause = managers.AddComponent<PauseManager>();
         song.Set("segments", new[] { AudioClip.Create("song", 441000, 1, 44100, false) });
 
@@ -202,6 +203,31 @@ public class SeaMonsterTests : GameTest
         Assert.True(monster == null);
         Assert.Equal(1, load.Value);
         Assert.Equal(1, loads);
+    }
+
+    [Fact]
+    public void TheVolumesShowTheFightsColoursAndFadeBetweenThem()
+    {
+        PostProcessVolume shown = (PostProcessVolume)colours.Get("volume"), replaced = (PostProcessVolume)colours.Get("previousVolume");
+        PostProcessProfile enter = (PostProcessProfile)monster.Get("enterColours"), final = ScriptableObject.CreateInstance<PostProcessProfile>();
+        Begin();
+        Assert.Equal((enter, 1f, 0f), (shown.sharedProfile, shown.weight, replaced.weight));
+
+        // A final stage's colours fade in over fadeTime 3 s while the battle's fade out.
+        colours.SetColours(final);
+        colours.FadeColours();
+        EngineLoop.Run(1.5f);
+        Assert.Equal((final, enter), (shown.sharedProfile, replaced.sharedProfile));
+        Assert.Equal((0.5f, 0.5f), ((float)Math.Round(shown.weight, 2), (float)Math.Round(replaced.weight, 2)));
+        EngineLoop.Run(1.6f);
+        Assert.Equal((1f, 0f), (shown.weight, replaced.weight));
+
+        // Death fades back to the scene's own colours.
+        for (int i = 0; i < 3; i++)
+            Hit(DamageType.Harpoon, 60f, body);
+        Assert.Equal((sceneColours, 0f, final, 1f), (shown.sharedProfile, shown.weight, replaced.sharedProfile, replaced.weight));
+        EngineLoop.Run(6f);
+        Assert.Equal((1f, 0f), (shown.weight, replaced.weight));
     }
 
     [Fact]

@@ -244,7 +244,8 @@ public class SerpentTests : GameTest
         managers.AddComponent<WeatherManager>().Set("clouds", Mat("Clouds")).Set("atmosphere", Mat("Sky"))
             .Set("lightning", prefabs.gameObject.AddComponent<LightningSpawner>());
         managers.AddComponent<EnvironmentManager>();
-        managers.AddComponent<DynamicColourGrading>().Set("defaultProfile", ScriptableObject.CreateInstance<PostProcessProfile>());
+        managers.AddComponent<DynamicColourGrading>().Set("defaultProfile", ScriptableObject.CreateInstance<PostProcessProfile>())
+            .Set("volume", managers.AddComponent<PostProcessVolume>()).Set("previousVolume", managers.AddComponent<PostProcessVolume>());
         Add<Ocean>("sea", s.root.transform).Set("waves", Array.CreateInstance(typeof(Ocean).GetNestedType("Wave", BindingFlags.NonPublic), 0));
 
         s.boat = Add<Rigidbody>("boat", s.root.transform);
