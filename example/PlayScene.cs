@@ -98,6 +98,8 @@ public class PlayScene
     public Text fishInfoText;
     public EquipSlotUI[] equipSlots;
     public Journal journal;
+    public Button journalButton;
+    public Button closeJournalButton;
     public JournalEntryDetailsUI journalDetails;
 
     private readonly List<GameObject> roots = new List<GameObject>();
@@ -256,9 +258,10 @@ public class PlayScene
         AudioSource idle = Source(engineRoom, Clip("Engine Idle"), true);
         wheel = Lever("Wheel", b, new Vector3(-0.3f, 1.95f, -0.6f), BoatEngine.ControlType.Wheel, Vector3.forward);
         throttleLever = Lever("Throttle", b, new Vector3(0.3f, 1.95f, -0.6f), BoatEngine.ControlType.Throttle, Vector3.right);
+        // A turnFactor of 12 turns the boat about 30 degrees in 3 s of full steer at cruising speed.
         engine = boat.AddComponent<BoatEngine>().Set("rb", boatBody).Set("buoyancy", buoyancy).Set("com", com)
             .Set("engineSource", running).Set("idleEngineSource", idle).Set("engineStart", Sound("Engine Start"))
-            .Set("upgrades", upgrades).Set("wheelInteraction", wheel).Set("throttleInteraction", throttleLever);
+            .Set("upgrades", upgrades).Set("wheelInteraction", wheel).Set("throttleInteraction", throttleLever).Set("turnFactor", 12f);
         wheel.Set("engine", engine);
         throttleLever.Set("engine", engine);
 
@@ -381,6 +384,10 @@ public class PlayScene
 
         npc = Solid("Old Fisher", quayRoot.transform, new Vector3(4.5f, 3.9f, 33f), new Vector3(0.6f, 1.8f, 0.6f))
             .AddComponent<DialogueInteraction>().Set("npcName", "Old Fisher").Set("dialogue", dialogue);
+
+        // The floating origin moves everything but the managers back around the player.
+        Add<OriginShifting>("Origin Shifting", ocean.transform.parent).Set("player", player.transform)
+            .Set("world", new[] { boat.transform, (Transform)harpoon.Get("thrownParent"), quayRoot.transform, bait.transform });
     }
 
     private void BuildUI()
@@ -472,6 +479,9 @@ public class PlayScene
         journal = journalRoot.AddComponent<Journal>().Set("parent", book).Set("entryPrefab", entry)
             .Set("monsterParent", UINode("Monsters", book.transform).transform).Set("fishParent", UINode("Fishes", book.transform).transform)
             .Set("detailsUI", journalDetails).Set("pause", pauseManager);
+        // The HUD's button opens the journal, the book's own button closes it.
+        journalButton = Press("Journal Button", ui, journal, "Open");
+        closeJournalButton = Press("Close", book.transform, journal, "Close");
 
         GameObject alert = UINode("Discover Alert", ui);
         discoverAlert = alert.AddComponent<DiscoverAlert>().Set("discoverText", Label("Discovered", alert.transform, "Discovered"))

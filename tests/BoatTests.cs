@@ -59,6 +59,26 @@ public class BoatTests : GameTest
     }
 
     [Fact]
+    public void FullSteerAtCruisingSpeedTurnsTheBoatAndFarOutTheWorldMovesBack()
+    {
+        UseHelm();
+        scene.input.Boat.Throttle.SetValue(1f);
+        scene.Run(4f);
+        float heading = scene.boat.transform.eulerAngles.y;
+        scene.input.Boat.Steer.SetValue(1f);
+        scene.Run(3f);
+        Assert.InRange(Mathf.DeltaAngle(heading, scene.boat.transform.eulerAngles.y), 20f, 60f);
+
+        // Past 1000 from the origin the boat, player and quay move back around the player.
+        scene.boat.transform.position += new Vector3(1200f, 0f, 300f);
+        Vector3 quay = scene.dock.transform.position - scene.boat.transform.position;
+        scene.Run(1f / 60f);
+        Vector3 player = scene.player.transform.position;
+        Assert.True(new Vector3(player.x, 0f, player.z).magnitude < 1f);
+        Assert.True((scene.dock.transform.position - scene.boat.transform.position - quay).magnitude < 0.5f);
+    }
+
+    [Fact]
     public void TheIdleSoundFadesLinearlyOverFourSeconds()
     {
         // The running sound shut off in the first frame; the idle fades from 0.2 after it.

@@ -23,7 +23,7 @@ public class JournalTests : GameTest
         Assert.Equal(new[] { "????", "????", "Tuna" }, Rows(scene, "fishParent"));
         Assert.Equal((false, 1f), (book.activeSelf, Time.timeScale));
 
-        scene.journal.Open();
+        PlayScene.Click(scene.journalButton, scene.journalButton.gameObject);
         Assert.Equal((true, 0f), (book.activeSelf, Time.timeScale));
         PlayScene.Click(scene.journal, Row(scene, "fishParent", 2));
         Assert.Equal(("Tuna", true), (title.text, fishPage.activeSelf));
@@ -33,7 +33,7 @@ public class JournalTests : GameTest
         Assert.Equal(("", false), (title.text, fishPage.activeSelf));
 
         PlayScene.Click(scene.journal, Row(scene, "fishParent", 2));
-        scene.journal.Close();
+        PlayScene.Click(scene.closeJournalButton, scene.closeJournalButton.gameObject);
         Assert.Equal((false, 1f, ""), (book.activeSelf, Time.timeScale, title.text));
     }
 
