@@ -20,13 +20,14 @@ public class LightParticleGroup : ParticleGroup
     public override void Play()
     {
         base.Play();
+        StopAllCoroutines();
         StartCoroutine(FadeLight());
     }
 
     private IEnumerator FadeLight()
     {
-        // Resets to full intensity, so a replay during a fade starts bright. The older coroutine
-        // still runs alongside it.
+        // Resets to full intensity, so a replay during a fade starts bright. Play stops the older
+        // coroutine first.
         onLight.intensity = intensity;
         onLight.enabled = true;
         float t = 0;

@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Dock toggle, refused while the FocussedMonster is focussed; each use flips the listed objects
-/// and docks or undocks.
+/// Dock toggle, refused while the FocussedMonster is focussed or the player is still on the way;
+/// each use flips the listed objects and docks or undocks.
 /// </summary>
 public class UseDock : MonoBehaviour, IUseInteractable, ITutorialTrigger, ITutorialFinish
 {
@@ -22,7 +22,7 @@ public class UseDock : MonoBehaviour, IUseInteractable, ITutorialTrigger, ITutor
 
     public void Use(PlayerUseInteraction interaction, out bool focus)
     {
-        if (focussed.IsFocussed == false)
+        if (focussed.IsFocussed == false && !interaction.Controller.Docking)
         {
             foreach (var obj in toggle)
             {

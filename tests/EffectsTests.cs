@@ -303,6 +303,24 @@ public class EffectsTests : GameTest
     }
 
     [Fact]
+    public void AReplayedFlashFadesFromFullForAWholeSecond()
+    {
+        Light flash = Child(Root()).AddComponent<Light>();
+        flash.intensity = 1.2f;
+        LightParticleGroup group = flash.gameObject.AddComponent<LightParticleGroup>().Set("onLight", flash);
+        flash.transform.parent.gameObject.SetActive(true);
+        EngineLoop.Step();
+        group.Play();
+        EngineLoop.Run(0.5f);
+        group.Play();
+        EngineLoop.Run(0.6f);
+        Assert.True(flash.enabled);
+        Assert.Equal(0.48f, flash.intensity, 0.03f);
+        EngineLoop.Run(0.45f);
+        Assert.False(flash.enabled);
+    }
+
+    [Fact]
     public void PropsSpinSwayTrailFlickerAndFlash()
     {
         GameObject root = Root();

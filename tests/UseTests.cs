@@ -69,6 +69,18 @@ public class UseTests : GameTest
     }
 
     [Fact]
+    public void AUseDuringTheDockingMoveChangesNothing()
+    {
+        PlayScene scene = Scene(20f);
+        int finished = 0;
+        scene.dock.OnFinishAction = () => finished++;
+        Dock(scene, 0f);
+        Dock(scene);
+        Assert.True(scene.dock.transform.GetChild(0).gameObject.activeSelf && scene.boatBody.isKinematic);
+        Assert.Equal(0, finished);
+    }
+
+    [Fact]
     public void ALightSwitchTogglesTheLampAndKeepsTheHelm()
     {
         PlayScene scene = Scene(-10f);
