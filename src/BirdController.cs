@@ -114,9 +114,9 @@ public class BirdController : MonoBehaviour, IIntroduction
 
 		public override void Tick(Transform targetPosition, BirdController controller)
 		{
-			// Advances by fixedDeltaTime although this runs from Update, so the 12 s duration
-			// holds only when frame time matches the fixed step.
-			t += Time.fixedDeltaTime / time;
+			// Advances by frame time, as this runs from Update, so the 12 s duration holds at any
+			// frame rate.
+			t += Time.deltaTime / time;
 			var dir = Vector3.Cross(pos, Vector3.up);
 			dir.y = 0;
 			// Phase 0.4 starts progress at about 0.39, peaks at t ≈ 0.37 and clamps to 0 near t ≈

@@ -26,7 +26,8 @@ public class Laser : MonoBehaviour
 			// collider's own.
 			if (hit.transform.TryGetComponent(out IDamageable damageable))
 			{
-				damageable.TakeDamage(new DamageData(DamageType.Collision, damage, transform.forward, hit.point, hit.collider, transform));
+				// damage is per second of beam, so it is scaled by the frame's time.
+				damageable.TakeDamage(new DamageData(DamageType.Collision, damage * Time.deltaTime, transform.forward, hit.point, hit.collider, transform));
 			}
 			else if(hit.collider.transform.TryGetComponent(out IDestructible destructible))
 			{

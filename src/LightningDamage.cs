@@ -18,9 +18,9 @@ public class LightningDamage : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        // Assumes every trigger collider has an attached rigidbody; the damageable is looked up on
-        // that body.
-        if (damages && other.attachedRigidbody.transform.TryGetComponent(out IDamageable damageable))
+        // The damageable is looked up on the collider's attached rigidbody; a collider without
+        // one, such as static scenery, is not hurt.
+        if (damages && other.attachedRigidbody != null && other.attachedRigidbody.transform.TryGetComponent(out IDamageable damageable))
         {
             // The particle is moved out from under this object so it keeps playing independently.
             particle.transform.parent = transform.parent;

@@ -18,6 +18,7 @@ public class MonsterHealthUI : MonoBehaviour
 
     private Color healthColour;
     private Color hurtColour;
+    private SeaMonster shown;
 
     private void Awake()
     {
@@ -37,6 +38,14 @@ public class MonsterHealthUI : MonoBehaviour
         // Resets the bar to empty, so each new monster's bar fills up from zero.
         healthImage.material.SetFloat(amountID, 0);
 
+        // The bar stops hearing the monster it showed before.
+        if (shown != null)
+        {
+            shown.OnTakeDamage -= OnTakeDamage;
+            shown.OnHeal -= OnHeal;
+        }
+        shown = monster;
+
         if (monster == null)
         {
             gameObject.SetActive(false);
@@ -47,13 +56,15 @@ public class MonsterHealthUI : MonoBehaviour
 
         gameObject.SetActive(true);
 
-        monster.OnTakeDamage += (_,_) =>
-        {
-            OnChangeHealth();
-        };
+        monster.OnTakeDamage += OnTakeDamage;
 
         monster.OnHeal += OnHeal;
 
+        OnChangeHealth();
+    }
+
+    private void OnTakeDamage(bool crit, DamageData data)
+    {
         OnChangeHealth();
     }
 

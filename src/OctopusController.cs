@@ -151,7 +151,7 @@ public class OctopusController : MonoBehaviour, IIntroduction
                 if (inRange == false)
                 {
                     inRange = true;
-                    ChangeState(stateOrder[stateIndex]);
+                    ChangeState(finalStage ? finalStateOrder[stateIndex] : stateOrder[stateIndex]);
                 }
 
                 t = 0f;
@@ -397,6 +397,9 @@ public class OctopusController : MonoBehaviour, IIntroduction
         }
         TimeManager.DipTime(0.5f);
 
+        // A death during the waits has stopped the fight, so the attack cycle stays stopped.
+        if (monster.HealthFraction <= 0f)
+            yield break;
         stateRoutine = StartCoroutine(StateController());
         transitioning = false;
         StartCoroutine(LerpVolc(1f, false));

@@ -34,8 +34,9 @@ public class Projectile : MonoBehaviour, IPoolable, IDamageable
 			foam.SetActive(true);
 
 			// The splash is moved to the parent so it stays put and keeps playing when this object
-			// moves on or goes back to the pool.
+			// moves on or goes back to the pool; each splash is placed where the water is touched.
 			splashParticles.transform.parent = transform.parent;
+			splashParticles.transform.position = transform.position;
 			splashParticles.Play();
 		}
 	}

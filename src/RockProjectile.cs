@@ -40,8 +40,9 @@ public class RockProjectile : MonoBehaviour, IOnOriginShift, IPoolable, IDamagea
                 {
                     foam.SetActive(true);
                     // Splash and destroy particles are reparented before playing so they stay put
-                    // when the rock is pooled.
+                    // when the rock is pooled, and the splash is placed where the rock is now.
                     splashParticles.transform.parent = transform.parent;
+                    splashParticles.transform.position = transform.position;
                     splashParticles.Play();
                 }
             }

@@ -341,8 +341,9 @@ public class SeaMonster : MonoBehaviour, IDamageable, IIntroduction
         OnTakeDamage?.Invoke(crit, data);
         if (health <= 0)
         {
-            // Die guards with dead, so repeated lethal hits during the dissolve do nothing more.
-            Die(data.HitPosition, data.HitCollider.transform);
+            // Die guards with dead, so repeated lethal hits during the dissolve do nothing more. A
+            // hit with no collider dissolves from the monster's own transform.
+            Die(data.HitPosition, data.HitCollider != null ? data.HitCollider.transform : transform);
         }
 
         if(state != MonsterState.Angry)

@@ -663,6 +663,7 @@ public class SerpentFollow : MonoBehaviour, IIntroduction
 
     #region Variables
     private Special special;
+    private Coroutine resetSpecial;
     /// <summary>
     /// Used for determining if the follow script should be updating the monsters procedural position
     /// </summary>
@@ -1180,7 +1181,7 @@ public class SerpentFollow : MonoBehaviour, IIntroduction
         targetPos.y = -5f;
         Transform glow = glowPool.Pop().transform;
         glow.GetComponent<LookAtTransform>().LookAt(targetRb.transform);
-        AudioPool.Instance.PopOneShot().PlayOneShot(chargeAudio, glow.transform.position);
+        AudioPool.Instance.PopOneShot().PlayOneShot(chargeAudio, targetPos);
         glow.position = targetPos;
         glow.parent = null;
         float t = 0f;
@@ -1239,9 +1240,11 @@ public class SerpentFollow : MonoBehaviour, IIntroduction
         if (this.special != Special.Retreat)
         {
             this.special = special;
-            // Each accepted special restarts a 1.5 s reset; overlapping calls each end in their
-            // own reset.
-            StartCoroutine(ResetSpecial());
+            // Each accepted special restarts the 1.5 s reset, replacing an earlier one still
+            // waiting.
+            if (resetSpecial != null)
+                StopCoroutine(resetSpecial);
+            resetSpecial = StartCoroutine(ResetSpecial());
         }
     }
 

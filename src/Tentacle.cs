@@ -298,11 +298,12 @@ public class Tentacle : MonoBehaviour
 
                 ik[i].position = rootBone.position + Vector3.Lerp(initialDir * linearPosition, targetPos, percent);
 
-                // Checked inside the loop; after ChangeState the remaining guides in this tick are
-                // still written by this state.
+                // Checked inside the loop; the state changes once and the remaining guides are left
+                // to the next state.
                 if (t >= 1)
                 {
                     tentacle.ChangeState(StateType.Idle);
+                    return;
                 }
             }
         }

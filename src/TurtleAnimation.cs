@@ -97,8 +97,9 @@ public class TurtleAnimation : MonoBehaviour
         else
         {
             // Out of the water the body faces along its velocity; a zero velocity has no look
-            // direction.
-            rb.rotation = Quaternion.Slerp(rb.rotation, Quaternion.LookRotation(rb.velocity, Vector3.up), Time.fixedDeltaTime * turnSpeed);
+            // direction, so the body keeps its rotation.
+            if (rb.velocity != Vector3.zero)
+                rb.rotation = Quaternion.Slerp(rb.rotation, Quaternion.LookRotation(rb.velocity, Vector3.up), Time.fixedDeltaTime * turnSpeed);
 
             foreach (Fin fin in fins) fin.Tick(this, false, 0);
         }
@@ -207,8 +208,8 @@ public class TurtleAnimation : MonoBehaviour
             t += Time.deltaTime;
             float amount = openCurve.Evaluate(t);
 
-            topJaw.localEulerAngles = new Vector3(Mathf.Lerp(initTop, startTopJaw + topJawAngle, amount), topJaw.localEulerAngles.y, topJaw.localEulerAngles.z);
-            bottomJaw.localEulerAngles = new Vector3(Mathf.Lerp(initBottom, startBottomJaw + bottomJawAngle, amount), bottomJaw.localEulerAngles.y, bottomJaw.localEulerAngles.z);
+            topJaw.localEulerAngles = new Vector3(Mathf.LerpAngle(initTop, startTopJaw + topJawAngle, amount), topJaw.localEulerAngles.y, topJaw.localEulerAngles.z);
+            bottomJaw.localEulerAngles = new Vector3(Mathf.LerpAngle(initBottom, startBottomJaw + bottomJawAngle, amount), bottomJaw.localEulerAngles.y, bottomJaw.localEulerAngles.z);
 
             yield return null;
         }

@@ -34,9 +34,11 @@ public class TurtleCannon : MonoBehaviour, ITurtleEnable
 
     private bool isEnabled;
 
+    private Coroutine enableDelay;
+
     /// <summary>
-    /// Enabling waits five seconds before firing can start; disabling takes effect at once and
-    /// restarts the disable particles.
+    /// Enabling waits five seconds before firing can start; disabling takes effect at once, drops
+    /// a pending enable and restarts the disable particles.
     /// </summary>
     public virtual bool Enabled
     {
@@ -45,11 +47,13 @@ public class TurtleCannon : MonoBehaviour, ITurtleEnable
         {
             if (value)
             {
-                StartCoroutine(EnableDelay());
+                enableDelay = StartCoroutine(EnableDelay());
                 disableParticles.Stop();
             }
             else
             {
+                if (enableDelay != null)
+                    StopCoroutine(enableDelay);
                 disableParticles.Play();
                 isEnabled = false;
             }

@@ -108,10 +108,10 @@ public class TurtleController : MonoBehaviour, IIntroduction
         {
             // For the eight seconds after the player is hit, the state is paused and the follow
             // target is placed 300 units out along the attacker-to-boss direction, measured from
-            // the world origin.
+            // the boss.
             if (damagedPlayer)
             {
-                follow.position = (transform.position - attacker.position).normalized * 300f;
+                follow.position = transform.position + (transform.position - attacker.position).normalized * 300f;
             }
             else
             {

@@ -37,13 +37,14 @@ public class TurtleMoveableCannon : TurtleCannon
 
             yaw.localEulerAngles = Vector3.forward * Mathf.MoveTowardsAngle(yaw.localEulerAngles.z, yawAngle,
                 Time.deltaTime * rotateSpeed);
-            // The +90 compensates for the pitch pivot's rest orientation; Slerp by deltaTime
-            // smooths it further.
+            // The pitch steps by at most rotateSpeed a second from the last stepped angle. The +90
+            // compensates for the pitch pivot's rest orientation; Slerp by deltaTime smooths it
+            // further.
+            lastPitch = Mathf.MoveTowardsAngle(lastPitch, pitchAngle, Time.deltaTime * rotateSpeed);
             pitch.localRotation = Quaternion.Slerp(pitch.localRotation,
                 Quaternion.Euler(Vector3.right *
-                                 (Mathf.MoveTowardsAngle(lastPitch, pitchAngle, Time.deltaTime * rotateSpeed) + 90f)),
+                                 (lastPitch + 90f)),
                 Time.deltaTime);
-            lastPitch = pitchAngle;
 
             // A clamped angle means the target is out of reach, so firing is skipped.
             if (Mathf.Abs(yawAngle) < maxYaw && Mathf.Abs(pitchAngle) < maxPitch)

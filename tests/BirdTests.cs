@@ -248,6 +248,9 @@ public class BirdTests : GameTest
         Near(r.Boat.position, r.Follow.position, 0.01f);
 
         Assert.True(Until(() => State(r) == "PrepareAttack"));
+        // The 1 s wind-up holds at 60 frames a second, though physics steps at 50.
+        EngineLoop.Run(0.9f);
+        Assert.Equal("PrepareAttack", State(r));
         Assert.True(Until(() => State(r) is "SkimWater" or "DiveState"));
     }
 
@@ -269,7 +272,8 @@ public class BirdTests : GameTest
         r.Song.Beat(8);
         EngineLoop.Run(0.1f);
         Assert.True(r.Laser.activeSelf);
-        Assert.Contains(r.Hits.hits, h => h.Damage == 35f);
+        // 35 a second of game time.
+        Assert.Contains(r.Hits.hits, h => h.Damage == 35f * Time.deltaTime);
 
         // One sweep at full health, then off to the other perch, where the fireballs come.
         Assert.True(Until(() => State(r) == "LandState"));
@@ -356,6 +360,14 @@ public class BirdTests : GameTest
         Rig r = Build();
         GameObjectPool pool = (GameObjectPool)r.Bird.Get("fireballPool");
         Projectile ball = pool.Pop().GetComponent<Projectile>();
+        // Each time a ball comes down to the water it splashes where it is.
+        Transform splash = ((ParticleSystem)ball.Get("splashParticles")).transform;
+        foreach (Vector3 at in new[] { Vector3.up * 100f, Vector3.zero, new Vector3(50f, 100f, 0f), Vector3.right * 50f })
+        {
+            ball.transform.position = at;
+            EngineLoop.Step();
+        }
+        Near(ball.transform.position, splash.position);
         ball.TakeDamage(new DamageData(DamageType.Collision, 35f, Vector3.zero, Vector3.zero, null, r.Laser.transform));
         Assert.True(ball.gameObject.activeSelf);
         ball.TakeDamage(new DamageData(DamageType.Fire, 1f, Vector3.zero, Vector3.zero, null, r.Boat));
@@ -373,9 +385,12 @@ public class BirdTests : GameTest
 
         r.Laser.transform.SetPositionAndRotation(new Vector3(0f, 0f, -150f), Quaternion.LookRotation(-Vector3.forward));
         r.Laser.SetActive(true);
+        float from = Time.time;
         EngineLoop.Step();
         EngineLoop.Step();
-        Assert.Equal(new[] { 20f, 35f, 35f }, r.Hits.hits.Select(h => h.Damage));
+        // 35 a second of game time, whatever the frame rate.
+        Assert.Equal(3, r.Hits.hits.Count);
+        Assert.Equal(35f * (Time.time - from), r.Hits.hits[1].Damage + r.Hits.hits[2].Damage, 4);
         Assert.Equal(47.5f, r.Laser.transform.localScale.z, 2);
         GameObject rock = new GameObject("rock");
         rock.transform.position = new Vector3(0f, 0f, -170f);

@@ -353,6 +353,13 @@ public class OctopusTests : GameTest
         Assert.True(In(r.Octopus, "flail"));
         Until(() => false, 1.1f);
         Assert.Equal(1f, ((Material[])r.Octopus.Get("volcanoMaterials"))[0].GetFloat("_Lerp"));
+        // Back in range after a wait out of it, the final order's attack resumes.
+        Vector3 near = r.Boat.position;
+        r.Boat.position = P + Vector3.right * 310f;
+        Until(() => In(r.Octopus, "outOfRange"));
+        r.Boat.position = near;
+        EngineLoop.Step();
+        Assert.True(In(r.Octopus, "flail"));
     }
 
     [Fact]
@@ -379,6 +386,16 @@ public class OctopusTests : GameTest
         rocks[1].TakeDamage(new DamageData(DamageType.Explosive, 10f, Vector3.zero, P, null, null));
         Assert.False(rocks[1].gameObject.activeSelf);
         Assert.Equal(19f, Until(() => !rocks[2].gameObject.activeSelf, 25f, 0.1f), 0);
+        // Each time a thrown rock comes down to the water it splashes where it is.
+        RockProjectile again = r.Octopus.GetRock().GetComponent<RockProjectile>();
+        Transform splash = ((ParticleSystem)again.Get("splashParticles")).transform;
+        again.Throw(Vector3.forward);
+        foreach (Vector3 at in new[] { P + Vector3.up * 10f, P, P + new Vector3(50f, 10f, 0f), P + Vector3.right * 50f })
+        {
+            again.transform.position = at + Vector3.up * Ocean.Instance.GetHeightAtPos(at, 3);
+            EngineLoop.Step();
+        }
+        Near(again.transform.position, splash.position);
     }
 
     [Fact]
@@ -404,6 +421,10 @@ public class OctopusTests : GameTest
         Assert.Equal(new[] { false, false, false }, Busy(r));
         Assert.Equal(5.9f, Until(() => e == null), 0);
         Assert.Equal(0f, m.color.a);
+        Assert.Null(r.Octopus.Get("currentState"));
+        // A beat after death starts no attack.
+        ((CurrentSong)r.Octopus.Get("currentSong")).Beat(1);
+        Until(() => false, 0.1f);
         Assert.Null(r.Octopus.Get("currentState"));
         Assert.Equal(0f, arena.localPosition.y);
         Assert.All(islands, i => Assert.True(i == null));

@@ -185,7 +185,8 @@ public class SeaMonsterTests : GameTest
         Begin();
         Hit(DamageType.Harpoon, 60f, body);
         Hit(DamageType.Harpoon, 60f, body);
-        Hit(DamageType.Harpoon, 60f, body);
+        // A lethal hit with no collider still kills.
+        monster.TakeDamage(new DamageData(DamageType.Harpoon | DamageType.Fire, 60f, Vector3.forward, Vector3.zero, null, boat.transform));
 
         Assert.False((bool)weather.Get("overridden"));
         Assert.Null(music.Get("song"));
@@ -272,6 +273,9 @@ public class SeaMonsterTests : GameTest
 
         Hit(DamageType.Harpoon, 100f, body);
         Assert.Null(focus.Focussed);
+        Assert.False(bar.activeSelf);
+        // No longer shown, the monster's hits reach the bar no more.
+        Hit(DamageType.Harpoon, 1f, body);
         Assert.False(bar.activeSelf);
     }
 

@@ -212,6 +212,7 @@ public class SerpentTests : GameTest
         Assert.Equal(0f, strike.transform.position.y);
         ParticleSystem sparks = ((ParticleGroup)strike.Get("particle")).GetComponent<ParticleSystem>();
         strike.SendMessage("OnTriggerEnter", crate);
+        strike.SendMessage("OnTriggerEnter", Add<BoxCollider>("rock", s.root.transform));
         Assert.False(sparks.isPlaying);
         strike.SendMessage("OnTriggerEnter", s.hull);
         Assert.Equal(75f, (float)s.boat.GetComponent<Entity>().Get("health"));

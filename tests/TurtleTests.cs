@@ -270,7 +270,7 @@ public class TurtleTests : GameTest
 
         r.PlayerHealth.Value = 0f;
         EngineLoop.Step();
-        Near((t.position - boat).normalized * 300f, r.Follow.position);
+        Near(t.position + (t.position - boat).normalized * 300f, r.Follow.position);
         Wait(8.1f);
         Assert.Equal(-40f, r.Follow.position.y);
     }
@@ -359,6 +359,11 @@ public class TurtleTests : GameTest
         Wait(1.6f, r.Song);
         Assert.Equal(16, Shots<LargeProjectile>(r));
         Assert.Equal(8, Shots<RaycastProjectile>(r));
+        // Switched off again within its 5 s delay, a cannon stays off.
+        r.Static.Enabled = true;
+        r.Static.Enabled = false;
+        Wait(5.1f);
+        Assert.False(r.Static.Enabled);
     }
 
     [Fact]
