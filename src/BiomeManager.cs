@@ -73,9 +73,14 @@ public class BiomeManager : MonoBehaviour, IOnOriginShift
 
 	private void Update()
 	{
-		Vector2Int newCoord = PosToCoord(player.position);
-		if (newCoord != playerCoord)
+		Vector2Int target = PosToCoord(player.position);
+		while (target != playerCoord)
 		{
+			// One chunk along one axis a step, so a diagonal or longer move updates every row
+			// and column it crosses.
+			Vector2Int newCoord = target.x != playerCoord.x
+				? new Vector2Int(playerCoord.x + (target.x > playerCoord.x ? 1 : -1), playerCoord.y)
+				: new Vector2Int(playerCoord.x, playerCoord.y + (target.y > playerCoord.y ? 1 : -1));
 			if (newCoord.x > playerCoord.x)
 			{
 				for (int i = -chunkResolution; i <= chunkResolution; i++)

@@ -18,6 +18,8 @@ public class FadeInAudio : MonoBehaviour
     {
         source.enabled = true;
         source.Play();
+        // A new fade replaces one still running.
+        StopAllCoroutines();
         StartCoroutine(Fade(fadeInVolume, fadeInTime));
 
     }
@@ -25,7 +27,7 @@ public class FadeInAudio : MonoBehaviour
     public void FadeOut()
     {
     
-
+        StopAllCoroutines();
         StartCoroutine(Fade(fadeOutVolume, fadeOutTime));
 
     }

@@ -50,8 +50,11 @@ public class GodRays : MonoBehaviour, IGraphicsAffected
         pos.z = Mathf.Clamp01(Vector3.Dot(cam.transform.forward, -sun.transform.forward));
         rayMaterial.SetVector(sunPositionID, pos);
 
-        // The ray pass writes the small buffer back into itself.
-        Graphics.Blit(buffer, buffer, rayMaterial, 0);
+        // The ray pass reads the small buffer into a fresh one of the same size, which replaces it.
+        RenderTexture rays = RenderTexture.GetTemporary(wid, hei, source.depth, RenderTextureFormat.DefaultHDR);
+        Graphics.Blit(buffer, rays, rayMaterial, 0);
+        RenderTexture.ReleaseTemporary(buffer);
+        buffer = rays;
 
         // Doubling undoes the halving, but odd sizes lose a pixel: 1081 becomes 540, then 1080.
         for (int i = 0; i < downsampling; i++)

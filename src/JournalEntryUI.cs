@@ -23,4 +23,11 @@ public class JournalEntryUI : MonoBehaviour
     {
         text.text = entry.Title;
     }
+
+    private void OnDestroy()
+    {
+        // The entry asset outlives the row, so the row stops listening when it goes.
+        if (entry != null)
+            entry.OnDiscover -= Discover;
+    }
 }

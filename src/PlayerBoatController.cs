@@ -50,6 +50,12 @@ public class PlayerBoatController : BoatController, IEMP, ITutorialFinish
         playerInput.Headlight.started += ToggleHeadlight;
     }
 
+    private void OnDestroy()
+    {
+        // The input asset outlives the boat.
+        playerInput.Headlight.started -= ToggleHeadlight;
+    }
+
     public void ControlBoat(PlayerController playerController)
     {
         playerController.Attach(playerParent);

@@ -110,6 +110,11 @@ public class PlayerPhysicsInteraction : Tool
                             reset = false;
                         }
                     }
+                    else
+                    {
+                        // A reset aimed at something that can't be reset is discarded too.
+                        reset = false;
+                    }
                 }
                 else
                 {

@@ -15,7 +15,8 @@ public class PointBuoyancy : MonoBehaviour, IActivate
             transform.up = Ocean.Instance.GetNormalAtPos(transform.position, 3);
             // The surface height is sampled at the position before the offset is added, so the
             // offset does not build up frame by frame.
-            transform.position = new Vector3(transform.position.x, Ocean.Instance.GetHeightAtPos(transform.position, 3), transform.position.z) + offset;
+            Vector3 point = transform.position - offset;
+            transform.position = new Vector3(point.x, Ocean.Instance.GetHeightAtPos(point, 3), point.z) + offset;
         }
     }
 

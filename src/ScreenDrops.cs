@@ -25,14 +25,18 @@ public class ScreenDrops : MonoBehaviour, IWeatherEvent
             // Start times far in the past keep the slots from showing drops at startup.
             dropData[i] = new Vector2(-10000, 0);
         }
+    }
 
+    private void OnEnable()
+    {
+        // A loop still waiting from before a disable is replaced, so only one runs.
+        StopAllCoroutines();
         StartCoroutine(SplashLoop());
     }
 
     private System.Collections.IEnumerator SplashLoop()
     {
-        // Started only from Start, so after disabling the loop ends and enabling again does not
-        // restart it.
+        // Started on each enable; after disabling the loop ends.
         while (isActiveAndEnabled)
         {
             yield return new WaitForSeconds(splashDelay);

@@ -182,6 +182,8 @@ public class EffectsTests : GameTest
         }
         RenderSettings.fog = Cursor.visible = false;
         Cursor.lockState = CursorLockMode.Locked;
+        Camera mirror = Child(root).AddComponent<Camera>();
+        mirror.gameObject.AddComponent<ReplacementShader>().Set("replacement", Shader.Find("Reflect")).Set("setMaterial", water);
         root.SetActive(true);
         EngineLoop.Step();
         // 0.4 units is under one texel of a 512 wide buffer (about 0.49), so the loop holds it back.
@@ -200,12 +202,15 @@ public class EffectsTests : GameTest
         Assert.Equal(960, Blit(clouds, 0).destination.width);
         // 1920x1080 at 2 steps gives 480x270.
         Assert.Equal((480, 270), (Blit(rays, 0).destination.width, Blit(rays, 0).destination.height));
+        Assert.NotSame(Blit(rays, 0).source, Blit(rays, 0).destination);
         Near(new Vector3(0.5f, 0.5f, 1f), rays.GetVector("_SunPosition"));
         Assert.NotNull(Blit(effect, -1).destination);
         Assert.False(probe.fog);
         Assert.True(RenderSettings.fog);
         Assert.Equal(Color.red, water.GetColor("_Extinction"));
         Assert.Equal(Color.blue, water.GetColor("_Inscattering"));
+        Assert.NotNull(mirror.targetTexture);
+        Assert.Same(mirror.targetTexture, water.GetTexture("_Reflect"));
         Assert.True(Cursor.visible && Cursor.lockState == CursorLockMode.None);
         // 5 units from the surface with height 10 halves the movement 0.3 + 0.4.
         Assert.Equal(0.35f, near.GetComponent<SpriteRenderer>().material.GetColor("_Color").r, 1e-4f);
@@ -276,7 +281,7 @@ public class EffectsTests : GameTest
         Transform lead = Child(root).AddComponent<FollowVelocity>().Set("rb", rb).Set("offset", Vector3.up).transform;
         Transform look = Child(root).AddComponent<LookAtTransform>().Set("t", leader).transform;
         Transform idle = Child(root).AddComponent<LookAtTransform>().transform;
-        PointBuoyancy buoy = Child(root).AddComponent<PointBuoyancy>().Set("offset", new Vector3(0f, 0.5f, 0f));
+        PointBuoyancy buoy = Child(root).AddComponent<PointBuoyancy>().Set("offset", new Vector3(1f, 0.5f, 0f));
         buoy.transform.position = new Vector3(2f, 7f, 3f);
         PointBuoyancy held = Child(root, 7f).AddComponent<PointBuoyancy>();
         GameObject swimmer = Child(root, 3f), foam = Child(swimmer, 3f);
@@ -293,7 +298,9 @@ public class EffectsTests : GameTest
         Near(new Vector3(0.6f, 0f, -0.8f), look.forward);
         Near(Vector3.forward, idle.forward);
         Vector3 p = buoy.transform.position;
-        Assert.Equal(sea.GetHeightAtPos(p, 3) + 0.5f, p.y, 1e-3f);
+        // Afloat at 1 aside of where it was put, which it keeps.
+        Assert.Equal(2f, p.x, 4);
+        Assert.Equal(sea.GetHeightAtPos(p - Vector3.right, 3) + 0.5f, p.y, 1e-3f);
         Near(sea.GetNormalAtPos(p, 3), buoy.transform.up);
         Assert.Equal(7f, held.transform.position.y);
         Assert.True(foam.activeSelf);

@@ -315,6 +315,11 @@ public class HarpoonTests : GameTest
         Assert.Equal((2, 1), (crate.resets, crate.drops));
         Input.Fire.Release();
         scene.Run(0.1f);
+        // A reset aimed at a box that can't be reset is dropped, not kept for the next grab.
+        scene.Aim(Box<Target>(Ahead(-2f, 1f, 3f), Vector3.one).transform.position);
+        Click(Input.AltFire);
+        scene.Run(0.1f);
+        scene.Aim(crate.transform.position);
 
         Input.Fire.Press();
         scene.Run(0.1f);

@@ -66,6 +66,10 @@ public class JournalTests : GameTest
         wreck.Discover();
         scene.Run(0.1f);
         Assert.Equal((0f, 1), (banner.color.a, heard));
+        // Rows gone with the journal leave the entries they showed.
+        Object.Destroy(scene.journal.gameObject);
+        scene.Run(0.1f);
+        Assert.Null(scene.fishEntries[0].OnDiscover);
     }
 
     [Fact]

@@ -104,6 +104,11 @@ public class WorldTests : GameTest
         Assert.All(trailing, c => Assert.True(c == null));
         Assert.All(props, p => Assert.True(p.parent == null ? !p.gameObject.activeSelf : p.parent.position.x == 375f));
         Assert.All(Enumerable.Range(-2, 5), j => Assert.Equal(new Vector3(375f, 0f, j * 125f), spawned[new Vector2Int(3, j)].transform.position));
+        // Diagonally into chunk (2, 1): both a column and a row move.
+        player.position = new Vector3(250f, 0f, 125f);
+        EngineLoop.Step(0.1f);
+        Assert.Equal(25, spawned.Count);
+        Assert.All(spawned.Keys, k => Assert.True(Mathf.Abs(k.x - 2) <= 2 && Mathf.Abs(k.y - 1) <= 2));
     }
 
     [Fact]
@@ -275,10 +280,10 @@ public class WorldTests : GameTest
             EngineLoop.Run(0.9f, 0.05f);
             Assert.Null(storm.GetComponentInChildren<LineLightning>());
         }
-        Assert.Equal(6, Drops(screen));
+        Assert.Equal(7, Drops(screen));
         weather.UnOverride();
         EngineLoop.Run(2f, 0.05f);
-        Assert.Equal(6, Drops(screen));
+        Assert.Equal(7, Drops(screen));
     }
 
     [Fact]

@@ -66,5 +66,10 @@ namespace UnityEngine
         }
 
         public static void ReleaseTemporary(RenderTexture temp) => released.Add(temp);
+
+        // Frees the texture's memory on the GPU, of which there is none here.
+        public void Release()
+        {
+        }
     }
 }
