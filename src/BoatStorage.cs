@@ -64,9 +64,9 @@ public class BoatStorage : MonoBehaviour, IUseInteractable
         return false;
     }
 
-    public void DumpFish(FishData fish, int dumpQuanitity)
+    public void DumpFish(FishData fish, int dumpQuantity)
     {
-        RemoveFish(fish, dumpQuanitity);
+        RemoveFish(fish, dumpQuantity);
     }
 
     private void RemoveFish(FishData fish, int removed)

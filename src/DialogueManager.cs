@@ -98,15 +98,15 @@ public class DialogueManager : MonoBehaviour
             // keyDown is cleared at the start of each line, so only a press made during this line
             // counts.
             keyDown = false;
-            int charsToTillPlay = 0;
+            int charsSinceVoice = 0;
 
             for (int i = 0; i < dialogue.Dialogue[currentIndex].Length; i++)
             {
                 // The counter restarts on every line. With charactersTillVoice at 4, a blip plays
                 // on the 4th, 8th and 12th character, each with its own random pitch and volume.
-                if (++charsToTillPlay >= charactersTillVoice)
+                if (++charsSinceVoice >= charactersTillVoice)
                 {
-                    charsToTillPlay = 0;
+                    charsSinceVoice = 0;
                     source.pitch = dialogue.Pitch + Random.Range(-dialogue.PitchVariation, dialogue.PitchVariation);
                     source.PlayOneShot(clips.GetRandom(), Random.Range(0.7f, 1f));
                 }

@@ -145,7 +145,7 @@ public class PlayerBoatController : BoatController, IEMP, ITutorialFinish
                 // the full damage applies again.
                 if (maxDamage == 0)
                 {
-                    StartCoroutine(InvicibleTimer());
+                    StartCoroutine(InvincibleTimer());
                 }
                 maxDamage = data.Damage;
                 playerHealth.Value = health;
@@ -169,7 +169,7 @@ public class PlayerBoatController : BoatController, IEMP, ITutorialFinish
         return repaired;
     }
 
-    private IEnumerator InvicibleTimer()
+    private IEnumerator InvincibleTimer()
     {
         yield return new WaitForSeconds(invincibleTime);
         maxDamage = 0;

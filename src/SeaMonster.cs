@@ -500,7 +500,7 @@ public class SeaMonster : MonoBehaviour, IDamageable, IIntroduction
 
         // Only thickness is reset here; weather, fog and colours reset in Die, so disabling
         // without dying leaves them overridden.
-        WeatherManager.Instance.ResetAtmospericThickness();
+        WeatherManager.Instance.ResetAtmosphericThickness();
     }
 
     private bool isEnabled;

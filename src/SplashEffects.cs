@@ -19,15 +19,15 @@ public class SplashEffects : MonoBehaviour
     private void Update()
     {
         // Depth is positive while this point is below the surface.
-        bool astuallyUnderwater = ocean.GetHeightAtPos(transform.position) - transform.position.y > 0;
+        bool actuallyUnderwater = ocean.GetHeightAtPos(transform.position) - transform.position.y > 0;
         // This fires on both entering and leaving water. Starting submerged fires once on the
         // first Update, since underwater starts false.
-        if (astuallyUnderwater != underwater)
+        if (actuallyUnderwater != underwater)
         {
             AudioPool.Instance.PopOneShot().PlayOneShot(splashSound, transform.position);
             CameraShake.Instance.AddShake(shakeAmount, transform.position);
             particles.Play();
-            underwater = astuallyUnderwater;
+            underwater = actuallyUnderwater;
         }
     }
 }

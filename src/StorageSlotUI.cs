@@ -16,7 +16,7 @@ public class StorageSlotUI : MonoBehaviour
     private FishData fish;
 
     /// <summary>
-    /// Must run before UpdateQuanitity, which reads the fish.
+    /// Must run before UpdateQuantity, which reads the fish.
     /// </summary>
     public void Initialise(FishData fish)
     {
@@ -27,7 +27,7 @@ public class StorageSlotUI : MonoBehaviour
     /// <summary>
     /// For example, 3 fish of 2kg at 1.5 show x3, 6kg and £4.50.
     /// </summary>
-    public void UpdateQuanitity(int quantity) 
+    public void UpdateQuantity(int quantity) 
     {
         quantityText.text = "x" + quantity;
         massText.text = (quantity * fish.Mass) + "kg";

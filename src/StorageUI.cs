@@ -101,7 +101,7 @@ public class StorageUI : MonoBehaviour, IPointerClickHandler
             {
                 if (fish == selectedFish)
                     selectedDetails.ChangeQuantity(quantity);
-                slots[fish].UpdateQuanitity(quantity);
+                slots[fish].UpdateQuantity(quantity);
             }
             UpdateMass();
             return;
@@ -116,7 +116,7 @@ public class StorageUI : MonoBehaviour, IPointerClickHandler
     {
         StorageSlotUI slot = slotPool.Pop().GetComponent<StorageSlotUI>();
         slot.Initialise(fish);
-        slot.UpdateQuanitity(quantity);
+        slot.UpdateQuantity(quantity);
         slots.Add(fish, slot);
     }
 

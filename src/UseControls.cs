@@ -13,7 +13,7 @@ public class UseControls : MonoBehaviour, IUseInteractable, ITutorialTrigger, IT
     private Action finish;
     private Action boatDestroyUnFocus;
 
-    public Action OnControlledBoatDestoy { get => controller.OnBoatDestroy; set => controller.OnBoatDestroy = value; }
+    public Action OnControlledBoatDestroy { get => controller.OnBoatDestroy; set => controller.OnBoatDestroy = value; }
 
     public void Use(PlayerUseInteraction interaction, out bool focus)
     {
@@ -24,14 +24,14 @@ public class UseControls : MonoBehaviour, IUseInteractable, ITutorialTrigger, IT
 
         // The handler is kept so the same delegate can be removed in UnFocus.
         boatDestroyUnFocus = () => UnFocus(interaction);
-        OnControlledBoatDestoy += boatDestroyUnFocus;
+        OnControlledBoatDestroy += boatDestroyUnFocus;
 
         finish?.Invoke();
     }
 
     public void UnFocus(PlayerUseInteraction interaction)
     {
-        OnControlledBoatDestoy -= boatDestroyUnFocus;
+        OnControlledBoatDestroy -= boatDestroyUnFocus;
         
         controller.UnControl(interaction.Controller);
 

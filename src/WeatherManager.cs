@@ -106,7 +106,7 @@ public class WeatherManager : MonoBehaviour
         targetThickness = thickness;
     }
 
-    public void ResetAtmospericThickness()
+    public void ResetAtmosphericThickness()
     {
         targetThickness = atmosphericThickness;
     }
