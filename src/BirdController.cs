@@ -167,11 +167,11 @@ public class BirdController : MonoBehaviour, IIntroduction
 			if (!isFixed)
 			{
 				var target = controller.attacker.position + Vector3.up * this.height;
-				var toController = controller.attacker.position - controller.transform.position;
-				var dst = toController.magnitude;
+				var toAttacker = controller.attacker.position - controller.transform.position;
+				var dst = toAttacker.magnitude;
 				// Aims followThrough units past the attacker so the bird keeps flying through
 				// rather than stopping on top of it.
-				targetPosition.position = target + followThrough * toController / dst;
+				targetPosition.position = target + followThrough * toAttacker / dst;
 			
 				// Once close enough, the target freezes relative to the center so the bird commits
 				// to the pass.
@@ -514,10 +514,10 @@ public class BirdController : MonoBehaviour, IIntroduction
 				controller.beat = false;
 			}
 
-			var toBird = controller.attacker.position - controller.head.position;
+			var toAttacker = controller.attacker.position - controller.head.position;
 			// Sweeps the target sideways across the attacker by up to distance, following
 			// moveCurve as t goes 0→1→0.
-			targetPosition.position = controller.attacker.position + Vector3.Cross(toBird, Vector3.up).normalized * distance * moveCurve.Evaluate(t);
+			targetPosition.position = controller.attacker.position + Vector3.Cross(toAttacker, Vector3.up).normalized * distance * moveCurve.Evaluate(t);
 
 			if (started)
 			{
@@ -620,10 +620,10 @@ public class BirdController : MonoBehaviour, IIntroduction
 				controller.beat = false;
 			}
 
-			var toBird = controller.attacker.position - controller.head.position;
+			var toAttacker = controller.attacker.position - controller.head.position;
 			// Flattened so the sideways sweep stays horizontal.
-			toBird.y = 0;
-			var final = controller.attacker.position + Vector3.Cross(toBird, Vector3.up).normalized * distance * moveCurve.Evaluate(t) -  controller.head.position;
+			toAttacker.y = 0;
+			var final = controller.attacker.position + Vector3.Cross(toAttacker, Vector3.up).normalized * distance * moveCurve.Evaluate(t) -  controller.head.position;
 			
 			controller.animator.SetLookOverrideDirection(final, Vector3.up);
 

@@ -5,5 +5,5 @@ using UnityEngine;
 /// </summary>
 public interface IProjectile
 {
-    void Fire(Vector3 direction, Rigidbody attacker, float healthFraction);
+    void Fire(Vector3 targetPos, Rigidbody attacker, float healthFraction);
 }

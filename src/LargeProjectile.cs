@@ -29,7 +29,7 @@ public class LargeProjectile : MonoBehaviour, IProjectile, IDamageable, IPoolabl
         rb.AddForce((attacker.position - transform.position) * homeAmount);
     }
 
-    public void Fire(Vector3 direction, Rigidbody attacker, float healthFraction)
+    public void Fire(Vector3 targetPos, Rigidbody attacker, float healthFraction)
     {
         // The rigidbody and attacker are cached only on the first Fire; later shots from the pool
         // keep the first attacker.
@@ -42,8 +42,8 @@ public class LargeProjectile : MonoBehaviour, IProjectile, IDamageable, IPoolabl
         // Full health gives minHome, zero health gives maxHome.
         homeAmount = Mathf.Lerp(maxHome, minHome, healthFraction);
 
-        float d = new Vector3(direction.x - transform.position.x, 0, direction.z - transform.position.z).magnitude;
-        float h = -transform.position.y + direction.y;
+        float d = new Vector3(targetPos.x - transform.position.x, 0, targetPos.z - transform.position.z).magnitude;
+        float h = -transform.position.y + targetPos.y;
 
         // Launch angle comes from the barrel's up axis; angles below horizontal are replaced with
         // 90 degrees.

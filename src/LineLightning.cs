@@ -73,7 +73,7 @@ public class LineLightning : MonoBehaviour
         // of it; branches continue from its end.
         Vector3 targetPos = Vector3.Lerp(spawnPos, hitPos, Random.Range(minDistance, maxDistance));
 
-        bool branches = true;
+        bool isLeaf = true;
 
         // At least two points for a visible line, capped at maxSegments: 100 × 0.15 = 15 is capped
         // to 4.
@@ -105,14 +105,14 @@ public class LineLightning : MonoBehaviour
                 if (currentDepth < minDepth || Random.value < branchChance)
                 {
                     CreateBranch(targetPos, currentDepth, mat, spawner);
-                    branches = false;
+                    isLeaf = false;
                 }
             }
         }
 
         // A segment with no children tapers to zero width; one that branches stays full so the
         // joints match.
-        lineRenderer.widthCurve = AnimationCurve.Linear(0f, width, 1f, branches ? 0f : width);
+        lineRenderer.widthCurve = AnimationCurve.Linear(0f, width, 1f, isLeaf ? 0f : width);
     }
 
     private void CreateBranch(Vector3 pos, int currentDepth, Material mat, LightningSpawner spawner)

@@ -681,10 +681,10 @@ public class OctopusController : MonoBehaviour, IIntroduction
             if(t >= 1f)
             {
                 t = 0f;
-                Tentacle closest = GetSecondClosestTentacle(tentacles, busy, target);
-                if(closest != null)
+                Tentacle secondClosest = GetSecondClosestTentacle(tentacles, busy, target);
+                if(secondClosest != null)
                 {
-                    closest.ChangeState(tentacleState[currentIndex]);
+                    secondClosest.ChangeState(tentacleState[currentIndex]);
                     // Only advance the pattern when a tentacle was actually given an attack, so no
                     // step is skipped while all tentacles are busy.
                     currentIndex = (currentIndex + 1) % tentacleState.Length;

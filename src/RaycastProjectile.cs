@@ -60,7 +60,7 @@ public class RaycastProjectile : MonoBehaviour, IPoolable, IProjectile
 
     }
 
-    public void Fire(Vector3 direction, Rigidbody attacker, float healthFraction)
+    public void Fire(Vector3 targetPos, Rigidbody attacker, float healthFraction)
     {
         // Resets the kill timer for pooled reuse.
         StopAllCoroutines();

@@ -1092,9 +1092,9 @@ public class SerpentFollow : MonoBehaviour, IIntroduction
         {
             float fract = monster.HealthFraction;
             // Moves the music on once when health first reaches three quarters.
-            if (!firstStage2 && fract <= 0.75f)
+            if (!musicAdvanced && fract <= 0.75f)
             {
-                firstStage2 = true;
+                musicAdvanced = true;
                 MusicManager.Instance.NextSegment();
             }
 
@@ -1117,7 +1117,7 @@ public class SerpentFollow : MonoBehaviour, IIntroduction
         }
     }
 
-    private bool firstStage2;
+    private bool musicAdvanced;
 
     /// <summary>
     /// The monster enters its final form and turns on electrocution

@@ -84,9 +84,9 @@ public class SerpentHead : SerpentNode, IIntroduction
             curr = curr.GetChild(0);
         }
 
-        SerpentNode node_ = Instantiate(nodePrefab, transform).GetComponent<SerpentNode>();
-        node_.Initialise(curr, spacing, n[n.Count - 1]);
-        n.Add(node_);
+        SerpentNode tailNode = Instantiate(nodePrefab, transform).GetComponent<SerpentNode>();
+        tailNode.Initialise(curr, spacing, n[n.Count - 1]);
+        n.Add(tailNode);
 
         nodes = n.ToArray();
 

@@ -529,12 +529,12 @@ public class TurtleController : MonoBehaviour, IIntroduction
 
         private bool attacking;
         private bool jumping;
-        private float startTime;
+        private float endTime;
         public override void Enter(TurtleController controller)
         {
             attacking = false;
             jumping = false;
-            startTime = Time.time + maxPrepareTime;
+            endTime = Time.time + maxPrepareTime;
         }
 
         public override void Tick(Transform followTarget, TurtleController controller)
@@ -586,9 +586,9 @@ public class TurtleController : MonoBehaviour, IIntroduction
                     {
                         controller.animator.Bite();
                     }
-                    // startTime was reset to maxJumpTime when the attack began, so this caps time
+                    // endTime was moved maxJumpTime ahead when the attack began, so this caps time
                     // spent airborne.
-                    if (Time.time > startTime)
+                    if (Time.time > endTime)
                     {
                         controller.ChangeState(State.Chase);
                     }
@@ -603,11 +603,11 @@ public class TurtleController : MonoBehaviour, IIntroduction
                 followTarget.position = new Vector3(diff.x * prepareDistance / mag, prepareDepth, diff.z * prepareDistance / mag) + controller.attacker.position;
                 
                 // The attack starts when within 50 units or once maxPrepareTime has passed.
-                if (mag < 50f || Time.time > startTime)
+                if (mag < 50f || Time.time > endTime)
                 {
                     controller.animator.SpeedMultiplier = 5f;
                     attacking = true;
-                    startTime = Time.time + maxJumpTime;
+                    endTime = Time.time + maxJumpTime;
                 }
             }
         }

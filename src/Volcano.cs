@@ -41,17 +41,17 @@ public class Volcano : MonoBehaviour
             // all start at one spot.
             rock.position = transform.TransformPoint(lavaPos) + Vector3.up * 10f + Random.insideUnitSphere * 6f;
             rock.localScale = Vector3.one * Random.Range(minSize, maxSize);
-            Vector3 testVec = target.position - rock.transform.position;
+            Vector3 aim = target.position - rock.transform.position;
             // Horizontal aim scales with the gap itself, so a target twice as far gets twice the
             // horizontal push.
-            testVec *= distance;
-            testVec += target.velocity * velocityAmount;
+            aim *= distance;
+            aim += target.velocity * velocityAmount;
             // Vertical lift comes only from height below, so the target's own height never changes
             // the arc.
-            testVec.y = 0;
+            aim.y = 0;
             // With variation 0.6 each term is scaled by 0.4 to 1, so a throw can fall well short
             // but never overshoots the unscaled aim.
-            rock.GetComponent<RockProjectile>().Throw(Random.onUnitSphere * spread + testVec * Random.Range(1 - variation, 1f) + Vector3.up * height * Random.Range(1 - variation, 1f));
+            rock.GetComponent<RockProjectile>().Throw(Random.onUnitSphere * spread + aim * Random.Range(1 - variation, 1f) + Vector3.up * height * Random.Range(1 - variation, 1f));
         }
     }
 }
