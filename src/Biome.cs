@@ -33,13 +33,13 @@ public class Biome : MonoBehaviour, IActivate
 
 	public void Initialise(Pool<GameObject> pool, float halfWidth)
 	{
-		// The integer Random.Range excludes maxProps, so num runs from minProps to maxProps-1. The
-		// grid is num×num.
-		int num = Random.Range(minProps, maxProps);
+		// The integer Random.Range excludes maxProps, so gridSize runs from minProps to maxProps-1.
+		// The grid is gridSize×gridSize.
+		int gridSize = Random.Range(minProps, maxProps);
 		float offset = halfWidth - padding;
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < gridSize; i++)
 		{
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < gridSize; j++)
 			{
 				// Stops when the pool runs dry. The break leaves only the inner loop, so later
 				// rows check again and also stop.
@@ -49,9 +49,9 @@ public class Biome : MonoBehaviour, IActivate
 				}
 				// Cells are halfWidth apart and centred on the biome, then jittered up to offset.
 				// The jitter's y is dropped below.
-				Vector3 h = transform.position + new Vector3((i - num / 2f) * halfWidth, 0, (j - num / 2f) * halfWidth) + Random.onUnitSphere * offset;
+				Vector3 point = transform.position + new Vector3((i - gridSize / 2f) * halfWidth, 0, (j - gridSize / 2f) * halfWidth) + Random.onUnitSphere * offset;
 				var prop = InitProp(pool);
-				prop.position = new Vector3(h.x, Ocean.Instance.GetHeightAtPos(h) + Random.Range(-zVariation, zVariation), h.z);
+				prop.position = new Vector3(point.x, Ocean.Instance.GetHeightAtPos(point) + Random.Range(-zVariation, zVariation), point.z);
 			}
 		}
 		// Collected after the props are parented, so their IActivate components are included. The
@@ -61,18 +61,18 @@ public class Biome : MonoBehaviour, IActivate
 
 	private Transform InitProp(Pool<GameObject> pool)
 	{
-		Transform transform = pool.Pop().transform;
+		Transform prop = pool.Pop().transform;
 		// Parenting here is what lets Delete find the prop among the children.
-		transform.parent = this.transform;
-		transform.eulerAngles = new Vector3(0f, Random.value * 360f, 0f);
-		transform.localScale = Vector3.one * Random.Range(1f, maxScale);
-		transform.gameObject.SetActive(true);
-		var generalPoolable = transform.GetComponentInChildren<IGeneralPoolable>();
+		prop.parent = transform;
+		prop.eulerAngles = new Vector3(0f, Random.value * 360f, 0f);
+		prop.localScale = Vector3.one * Random.Range(1f, maxScale);
+		prop.gameObject.SetActive(true);
+		var generalPoolable = prop.GetComponentInChildren<IGeneralPoolable>();
 		if (generalPoolable != null)
 		{
 			generalPoolable.OnPop();
 		}
-		return transform;
+		return prop;
 	}
 
 	public void Delete(Dictionary<BiomeType, Pool<GameObject>> pools)

@@ -48,16 +48,16 @@ public class CloudsPostProcess : MonoBehaviour, IGraphicsAffected
             width *= 2;
             height *= 2;
 
-            RenderTexture texture2 = RenderTexture.GetTemporary(width, height, 0, buffer.format);
-            Graphics.Blit(buffer, texture2);
+            RenderTexture upscaled = RenderTexture.GetTemporary(width, height, 0, buffer.format);
+            Graphics.Blit(buffer, upscaled);
             
-            RenderTexture texture3 = RenderTexture.GetTemporary(width, height, 0, source.format);
-            Graphics.Blit(texture2, texture3, blur, 0);
-            Graphics.Blit(texture3, texture2, blur, 1);
+            RenderTexture blurred = RenderTexture.GetTemporary(width, height, 0, source.format);
+            Graphics.Blit(upscaled, blurred, blur, 0);
+            Graphics.Blit(blurred, upscaled, blur, 1);
 
-            RenderTexture.ReleaseTemporary(texture3);
+            RenderTexture.ReleaseTemporary(blurred);
             RenderTexture.ReleaseTemporary(buffer);
-            buffer = texture2;
+            buffer = upscaled;
         }
 
         clouds.SetTexture(cloudsID, buffer);

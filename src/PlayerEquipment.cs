@@ -34,7 +34,7 @@ public class PlayerEquipment : MonoBehaviour
 
     private void Start()
     {
-        playerInput = ((PlayerInput)(object)inputSO.Input).Player;
+        playerInput = ((PlayerInput)inputSO.Input).Player;
 
         playerInput.Fire.started += MouseDown;
         playerInput.Fire.canceled += MouseUp;

@@ -40,9 +40,7 @@ public class PlayerUseInteraction : MonoBehaviour
 
     private void Start()
     {
-        // The double cast passes through object because the stored input type is not directly
-        // convertible to PlayerInput.
-        playerInput = ((PlayerInput)(object)inputSO.Input).Player;
+        playerInput = ((PlayerInput)inputSO.Input).Player;
         
         playerInput.UseInteract.started += Use;
     }
